@@ -95,10 +95,10 @@ namespace DraraRex.Tests
             {
                 Ui.Click(form, "Visor de Sesión");
                 Ui.Click(form, "Visor de Sesión");
-                Ui.WaitFor(() => Application.OpenForms.OfType<RemoteViewerForm>().Any(v => v.Visible), "the viewer");
+                RemoteViewerForm viewer = Ui.WaitForViewer();
                 Ui.Do(() =>
                 {
-                    RemoteViewerForm viewer = Application.OpenForms.OfType<RemoteViewerForm>().Single();
+                    Assert.Single(Application.OpenForms.OfType<RemoteViewerForm>());
                     Assert.NotNull(Ui.Find<Button>(viewer, "Ctrl+Alt+Del"));
                     Assert.NotNull(Ui.Find<Button>(viewer, "✕ Desconectar"));
                     viewer.Close();

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -78,6 +79,12 @@ namespace DraraRex.Tests
             return null;
         }
 
+        /// <summary>A control that MainForm or the viewer keeps in a field of its own.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
         /// <summary>Clicks a button without waiting for its handler, which may open a modal box.</summary>
         public static void Click(Control root, string text)
         {
@@ -90,6 +97,13 @@ namespace DraraRex.Tests
             Form window = null;
             WaitFor(() => (window = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == caption && f.Visible)) != null, caption);
             return window;
+        }
+
+        public static RemoteViewerForm WaitForViewer()
+        {
+            RemoteViewerForm viewer = null;
+            WaitFor(() => (viewer = Application.OpenForms.OfType<RemoteViewerForm>().FirstOrDefault(v => v.Visible)) != null, "the viewer");
+            return viewer;
         }
 
         /// <summary>Answers a message box, as a click on its button would.</summary>
