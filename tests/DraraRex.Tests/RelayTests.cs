@@ -125,6 +125,41 @@ namespace DraraRex.Tests
         }
 
         [Fact]
+        public void TechniciansClickMovesAndPressesTheHostsPointerOnlyWhileControlIsAllowed()
+        {
+            MainForm host = Ui.OpenMainForm();
+            RelayPeer technician = new RelayPeer();
+            try
+            {
+                technician.Send("{\"type\":\"join-session\",\"pin\":\"" + WaitForPin(host) + "\",\"role\":\"client\"}");
+                Ui.Answer(Ui.WaitForWindow(ConsentCaption), DialogResult.Yes);
+                Ui.WaitFor(() => Ui.Find<Button>(host, "⏹ Detener Transmisión") != null, "the sharing");
+
+                Rectangle screen = Ui.Do(() => Screen.PrimaryScreen.Bounds);
+                Point copy = Ui.Do(() =>
+                {
+                    Button button = Ui.Find<Button>(host, "Copiar");
+                    return button.PointToScreen(new Point(button.Width / 2, button.Height / 2));
+                });
+                int x = copy.X * 1000 / screen.Width, y = copy.Y * 1000 / screen.Height;
+                Point scaled = new Point(x * screen.Width / 1000, y * screen.Height / 1000);
+                technician.Send("{\"type\":\"mouse-event\",\"x\":" + x + ",\"y\":" + y + ",\"action\":\"click\"}");
+                Ui.WaitFor(() => Cursor.Position == scaled, "the pointer on the Copiar button");
+                Ui.WaitFor(() => Ui.Find<Button>(host, "¡Copiado!") != null, "the click");
+
+                Ui.Do(() => Ui.Field<CheckBox>(host, "chkAllowControl").Checked = false);
+                technician.Send("{\"type\":\"mouse-event\",\"x\":0,\"y\":0,\"action\":\"click\"}");
+                System.Threading.Thread.Sleep(1000);
+                Assert.Equal(scaled, Ui.Do(() => Cursor.Position));
+            }
+            finally
+            {
+                technician.Dispose();
+                Shut(host);
+            }
+        }
+
+        [Fact]
         public void DeviceCardConnectPutsItsPinInThePinBoxAndJoins()
         {
             MainForm technician = Ui.OpenMainForm();
