@@ -769,6 +769,7 @@ namespace DraraRex
         private void ToggleColorTheme()
         {
             isDarkMode = !isDarkMode;
+            Color[] oldPalette = { colorBg, colorCard, colorCardLow, colorCardHigh, colorOutline, colorText, colorTextMuted };
             
             if (!isDarkMode)
             {
@@ -794,6 +795,41 @@ namespace DraraRex
                 colorTextMuted = Color.FromArgb(142, 156, 138); // #8E9C8A
                 btnThemeToggle.Text = "☀️";
             }
+
+            // Hand the new palette on to every control that took a colour of the old one. The yellow
+            // buttons keep their dark text in both palettes.
+            Color[] newPalette = { colorBg, colorCard, colorCardLow, colorCardHigh, colorOutline, colorText, colorTextMuted };
+            Color Swap(Color c)
+            {
+                int i = Array.IndexOf(oldPalette, c);
+                return i < 0 ? c : newPalette[i];
+            }
+            void Repaint(Control parent)
+            {
+                foreach (Control c in parent.Controls)
+                {
+                    Repaint(c); // children first, while the colours they inherit are still the old ones
+                    c.BackColor = Swap(c.BackColor);
+                    c.ForeColor = Swap(c.ForeColor);
+                    if (c is Button button) button.FlatAppearance.BorderColor = Swap(button.FlatAppearance.BorderColor);
+                    if (c is RoundedPanel panel) panel.BorderColor = Swap(panel.BorderColor);
+                    if (c is StatusBadge badge)
+                    {
+                        badge.BadgeBg = Swap(badge.BadgeBg);
+                        badge.BadgeText = Swap(badge.BadgeText);
+                        badge.ParentBgColor = Swap(badge.ParentBgColor);
+                    }
+                    if (c is ModernButton mb)
+                    {
+                        if (mb.NormalColor != colorPrimary) mb.NormalTextColor = Swap(mb.NormalTextColor);
+                        mb.NormalColor = Swap(mb.NormalColor);
+                        mb.HoverColor = Swap(mb.HoverColor);
+                        mb.BorderColor = Swap(mb.BorderColor);
+                        mb.ParentBgColor = Swap(mb.ParentBgColor);
+                    }
+                }
+            }
+            Repaint(this);
 
             this.BackColor = colorBg;
             this.ForeColor = colorText;

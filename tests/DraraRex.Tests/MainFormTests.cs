@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -79,6 +80,41 @@ namespace DraraRex.Tests
                         devices.SelectedIndex = i;
                         Assert.Equal(pins[i - 1], pin.Text);
                     }
+                });
+            }
+            finally
+            {
+                Ui.Do(form.Close);
+            }
+        }
+
+        [Fact]
+        public void ThemeToggleRepaintsTheWindowInTheLightPaletteAndBack()
+        {
+            MainForm form = Ui.OpenMainForm();
+            try
+            {
+                Label title = Ui.Do(() => Ui.Find<Label>(form, "Compartir este equipo"));
+                Label pin = Ui.Do(() => Ui.Field<Label>(form, "lblHostPin"));
+                TextBox remotePin = Ui.Do(() => Ui.Field<TextBox>(form, "txtRemotePin"));
+                string shownPin = Ui.Do(() => pin.Text);
+
+                Ui.Click(form, "☀️");
+                Ui.Do(() =>
+                {
+                    Assert.Equal(Color.FromArgb(255, 255, 255), ((RoundedPanel)title.Parent).FillColor);
+                    Assert.Equal(Color.FromArgb(19, 23, 18), title.ForeColor);
+                    Assert.Equal(Color.FromArgb(240, 242, 239), remotePin.BackColor);
+                    Assert.Equal(shownPin, pin.Text);
+                });
+
+                Ui.Click(form, "🌙");
+                Ui.Do(() =>
+                {
+                    Assert.Equal(Color.FromArgb(28, 34, 26), ((RoundedPanel)title.Parent).FillColor);
+                    Assert.Equal(Color.FromArgb(247, 247, 247), title.ForeColor);
+                    Assert.Equal(Color.FromArgb(22, 27, 21), remotePin.BackColor);
+                    Assert.Equal(Color.FromArgb(19, 23, 18), Ui.Find<ModernButton>(form, "⚡ Conectar").NormalTextColor);
                 });
             }
             finally
