@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 namespace DraraRex
@@ -45,22 +44,7 @@ namespace DraraRex
         {
             // A button that sets no HoverColor keeps its NormalColor under the pointer.
             Color fill = hovering && !HoverColor.IsEmpty ? HoverColor : NormalColor;
-            e.Graphics.Clear(ParentBgColor);
-            e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-            using (GraphicsPath path = RoundedPanel.GetRoundedPath(new Rectangle(0, 0, Width - 1, Height - 1), CornerRadius))
-            {
-                using (SolidBrush b = new SolidBrush(fill))
-                {
-                    e.Graphics.FillPath(b, path);
-                }
-                if (BorderWidth > 0)
-                {
-                    using (Pen p = new Pen(BorderColor, BorderWidth))
-                    {
-                        e.Graphics.DrawPath(p, path);
-                    }
-                }
-            }
+            RoundedPanel.PaintRounded(e.Graphics, ClientSize, ParentBgColor, CornerRadius, fill, BorderColor, BorderWidth);
             TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, NormalTextColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
         }
     }
