@@ -16,6 +16,7 @@ namespace DraraRex
         private ClientWebSocket ws;
         private PictureBox pbScreen;
         private Label lblStats;
+        private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
 
         public RemoteViewerForm(ClientWebSocket webSocket)
         {
@@ -86,13 +87,22 @@ namespace DraraRex
                 // Clicks made while the socket is not open are dropped, not queued.
                 if (ws != null && ws.State == WebSocketState.Open)
                 {
-                    await ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+                    // A quick second click waits for the first one's send, as the socket takes one at a time.
+                    await sendLock.WaitAsync();
+                    try
+                    {
+                        await ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+                    }
+                    finally
+                    {
+                        sendLock.Release();
+                    }
                 }
             };
             this.Controls.Add(pbScreen);
-            // Bringing the toolbar to the front makes it dock first, so the filled picture box
+            // Sending the toolbar to the back makes it dock first, so the filled picture box
             // takes only the space below it.
-            pTop.BringToFront();
+            pTop.SendToBack();
         }
 
         /// <summary>
@@ -109,9 +119,10 @@ namespace DraraRex
                     Image newImg = Image.FromStream(ms);
                     Image prevImg = pbScreen.Image;
                     // Image.FromStream needs its stream kept open for the image's lifetime. The
-                    // clone is independent, so the stream can be disposed when the using block
-                    // ends.
+                    // clone is independent, so the decoded image can be disposed now and the stream
+                    // when the using block ends.
                     pbScreen.Image = (Image)newImg.Clone();
+                    newImg.Dispose();
                     // The old frame is disposed only after the swap, so the picture box never
                     // paints a disposed image.
                     if (prevImg != null) prevImg.Dispose();

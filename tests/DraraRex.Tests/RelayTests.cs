@@ -107,6 +107,7 @@ namespace DraraRex.Tests
                 Assert.NotNull(host.Receive("technician-connected"));
                 RemoteViewerForm viewer = Ui.WaitForViewer();
                 PictureBox picture = Ui.Do(() => Ui.Find<PictureBox>(viewer));
+                Ui.Do(() => Assert.Equal(Ui.Find<Label>(viewer, "SESIÓN REMOTA EN VIVO").Parent.Bottom, picture.Top));
 
                 Press(picture, MouseButtons.Left, 10, 10);
                 host.Send("{\"type\":\"screen-frame\",\"data\":\"" + Jpeg(40, 30) + "\"}");
