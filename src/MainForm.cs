@@ -59,6 +59,7 @@ namespace DraraRex
         private CancellationTokenSource cts;
         private string currentPin = "482-917-305";
         private bool isSharing = false;
+        private Task shareLoop = Task.CompletedTask;
         private RemoteViewerForm viewerForm = null;
         private string currentServerUrl = "wss://relay.support-desk.example/ws";
 
@@ -261,7 +262,10 @@ namespace DraraRex
                 {
                     e.Graphics.FillEllipse(b, 2, 0, 30, 30);
                 }
-                TextRenderer.DrawText(e.Graphics, "AV", new Font("Segoe UI", 8.5F, FontStyle.Bold), new Rectangle(0, 0, 32, 30), Color.FromArgb(19, 23, 18), TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+                using (Font f = new Font("Segoe UI", 8.5F, FontStyle.Bold))
+                {
+                    TextRenderer.DrawText(e.Graphics, "AV", f, new Rectangle(0, 0, 32, 30), Color.FromArgb(19, 23, 18), TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+                }
             };
 
             header.Controls.Add(picLogo);
@@ -510,7 +514,10 @@ namespace DraraRex
                 {
                     e.Graphics.DrawArc(p, 9, 10, 26, 26, 210, 120);
                     e.Graphics.DrawArc(p, 13, 14, 18, 18, 210, 120);
-                    e.Graphics.FillEllipse(new SolidBrush(colorSuccess), 20, 24, 4, 4);
+                    using (SolidBrush dot = new SolidBrush(colorSuccess))
+                    {
+                        e.Graphics.FillEllipse(dot, 20, 24, 4, 4);
+                    }
                 }
             };
 
@@ -939,6 +946,7 @@ namespace DraraRex
                     try
                     {
                         serverUri = new Uri("ws://localhost:3020/ws");
+                        try { ws.Dispose(); } catch { }
                         ws = new ClientWebSocket();
                         await ws.ConnectAsync(serverUri, cts.Token);
                         connected = true;
@@ -985,7 +993,10 @@ namespace DraraRex
                     await ws.SendAsync(new ArraySegment<byte>(reqBytes), WebSocketMessageType.Text, true, CancellationToken.None);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                UpdateHostStatus("Error de red: " + ex.Message);
+            }
         }
 
         private async Task ReceiveLoop(CancellationToken token)
@@ -1149,8 +1160,11 @@ namespace DraraRex
             btnShareScreen.HoverColor = Color.FromArgb(239, 68, 68);
             btnShareScreen.Invalidate();
             UpdateHostStatus("Transmitiendo pantalla activa a relay.support-desk.example a 25 FPS...");
-            _ = Task.Run(async () =>
+            Task previousLoop = shareLoop;
+            shareLoop = Task.Run(async () =>
             {
+                // A loop from an earlier start ends first, so only one loop sends frames at a time.
+                await previousLoop;
                 var bounds = Screen.PrimaryScreen.Bounds;
                 var encoder = GetEncoder(ImageFormat.Jpeg);
                 var encoderParams = new EncoderParameters(1);
@@ -1183,7 +1197,11 @@ namespace DraraRex
                         }
                         await Task.Delay(40); // ~25 FPS
                     }
-                    catch { break; }
+                    catch
+                    {
+                        this.BeginInvoke(new MethodInvoker(StopScreenSharing));
+                        break;
+                    }
                 }
             });
         }
@@ -1213,7 +1231,14 @@ namespace DraraRex
                 string safePin = pin.Replace("\\", "\\\\").Replace("\"", "\\\"");
                 string req = "{\"type\":\"join-session\",\"pin\":\"" + safePin + "\",\"role\":\"client\"}";
                 byte[] reqBytes = Encoding.UTF8.GetBytes(req);
-                await ws.SendAsync(new ArraySegment<byte>(reqBytes), WebSocketMessageType.Text, true, CancellationToken.None);
+                try
+                {
+                    await ws.SendAsync(new ArraySegment<byte>(reqBytes), WebSocketMessageType.Text, true, CancellationToken.None);
+                }
+                catch
+                {
+                    lblClientStatus.Text = "Error: Sin conexión al servidor.";
+                }
             }
             else
             {

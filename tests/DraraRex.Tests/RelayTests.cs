@@ -53,6 +53,13 @@ namespace DraraRex.Tests
                 byte[] jpeg = Convert.FromBase64String(technician.Receive("screen-frame").Split('"')[7]);
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
                 Ui.Do(() => Assert.Equal(Color.FromArgb(220, 38, 38), Ui.Find<ModernButton>(host, "⏹ Detener Transmisión").NormalColor));
+                int once = CountFrames(technician);
+                Ui.Do(() =>
+                {
+                    Ui.Find<Button>(host, "⏹ Detener Transmisión").PerformClick();
+                    Ui.Find<Button>(host, "▶ Iniciar Transmisión de Pantalla").PerformClick();
+                });
+                Assert.True(CountFrames(technician) < once * 3 / 2, "a quick stop and start leaves two capture loops sending");
 
                 Ui.Click(host, "⏹ Detener Transmisión");
                 Ui.WaitFor(() => Ui.Find<Button>(host, "▶ Iniciar Transmisión de Pantalla") != null, "the start button again");
@@ -204,6 +211,14 @@ namespace DraraRex.Tests
             Label status = Ui.Do(() => Ui.Field<Label>(form, "lblHostStatus"));
             Ui.WaitFor(() => status.Text.StartsWith(PinStatus), "a PIN from the relay");
             return Ui.Do(() => status.Text.Substring(PinStatus.Length, 11));
+        }
+
+        private static int CountFrames(RelayPeer technician)
+        {
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            int frames = 0;
+            while (watch.ElapsedMilliseconds < 2000) if (technician.Receive("screen-frame", 500) != null) frames++;
+            return frames;
         }
 
         private static void Reconnect(MainForm form, string url)
