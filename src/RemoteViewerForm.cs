@@ -29,10 +29,10 @@ namespace DraraRex
 
             // Toolbar
             Panel pTop = new Panel { Dock = DockStyle.Top, Height = 44, BackColor = Color.FromArgb(28, 34, 26) };
-            Label lblT = new Label { Text = "SESIÓN REMOTA EN VIVO", Font = new Font("Segoe UI", 9, FontStyle.Bold), ForeColor = Color.FromArgb(248, 181, 0), Location = new Point(14, 12), AutoSize = true };
+            Label lblTitle = new Label { Text = "SESIÓN REMOTA EN VIVO", Font = new Font("Segoe UI", 9, FontStyle.Bold), ForeColor = Color.FromArgb(248, 181, 0), Location = new Point(14, 12), AutoSize = true };
             lblStats = new Label { Text = "● 1080p | 25 FPS | WebRTC VP9 Relay", Font = new Font("Segoe UI", 8.25f), ForeColor = Color.FromArgb(142, 156, 138), Location = new Point(180, 14), AutoSize = true };
             
-            ModernButton btnCad = new ModernButton {
+            ModernButton btnCtrlAltDel = new ModernButton {
                 Text = "Ctrl+Alt+Del",
                 Location = new Point(880, 7),
                 Size = new Size(95, 28),
@@ -43,7 +43,7 @@ namespace DraraRex
                 Font = new Font("Segoe UI", 8f, FontStyle.Bold)
             };
 
-            ModernButton btnDesc = new ModernButton {
+            ModernButton btnDisconnect = new ModernButton {
                 Text = "✕ Desconectar",
                 Location = new Point(990, 7),
                 Size = new Size(110, 28),
@@ -53,12 +53,12 @@ namespace DraraRex
                 ParentBgColor = Color.FromArgb(28, 34, 26),
                 Font = new Font("Segoe UI", 8f, FontStyle.Bold)
             };
-            btnDesc.Click += (s, e) => { this.Close(); };
+            btnDisconnect.Click += (s, e) => { this.Close(); };
 
-            pTop.Controls.Add(lblT);
+            pTop.Controls.Add(lblTitle);
             pTop.Controls.Add(lblStats);
-            pTop.Controls.Add(btnCad);
-            pTop.Controls.Add(btnDesc);
+            pTop.Controls.Add(btnCtrlAltDel);
+            pTop.Controls.Add(btnDisconnect);
             this.Controls.Add(pTop);
 
             // Display Panel
