@@ -568,7 +568,7 @@ namespace DraraRex
                 BorderWidth = 1
             };
 
-            Label iconEye = new Label
+            Label iconScreen = new Label
             {
                 Text = "🖵",
                 Location = new Point(10, 10),
@@ -588,7 +588,7 @@ namespace DraraRex
                 Text = "158-361-776"
             };
 
-            pnlPinInput.Controls.Add(iconEye);
+            pnlPinInput.Controls.Add(iconScreen);
             pnlPinInput.Controls.Add(txtRemotePin);
 
             btnConnectRemote = new ModernButton
@@ -914,7 +914,7 @@ namespace DraraRex
             {
                 UpdateHostStatus("Conectando al servidor " + currentServerUrl + "...");
                 badgeRelay.Text = "Conectando...";
-                badgeRelay.DotColor = Color.FromArgb(248, 181, 0);
+                badgeRelay.DotColor = colorPrimary;
 
                 if (ws != null)
                 {
